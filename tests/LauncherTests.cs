@@ -10,7 +10,8 @@ using Xunit;
 public class LauncherTests
 {
     static readonly string Launcher = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VALDEVIK TOOL NEW.exe");
-    static readonly string[] Manifest;
+    // Each manifest line as { hash, relative path }.
+    static readonly string[][] Manifest;
     static readonly string Hash20;
 
     static LauncherTests()
@@ -18,7 +19,7 @@ public class LauncherTests
         using (var reader = new StreamReader(Assembly.LoadFile(Launcher).GetManifestResourceStream("manifest.txt")))
         {
             string text = reader.ReadToEnd();
-            Manifest = text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(line => line.TrimEnd('\r')).ToArray();
+            Manifest = text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(line => line.TrimEnd('\r').Split('\t')).ToArray();
             Hash20 = Sha(Encoding.UTF8.GetBytes(text)).Substring(0, 20);
         }
     }
@@ -31,7 +32,7 @@ public class LauncherTests
 
     static string NewData() => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
     static string RootOf(string data) => Path.Combine(data, "VALDEVIK", "ToolNew", Hash20);
-    static string FirstFile(string data) => Path.Combine(RootOf(data), Manifest[0].Split('\t')[1]);
+    static string FirstFile(string data) => Path.Combine(RootOf(data), Manifest[0][1]);
 
     // Runs the launcher under Mono with LocalApplicationData in the given folder; returns what it printed.
     static string Run(string data, string args, int expectedExitCode)
@@ -49,7 +50,7 @@ public class LauncherTests
 
     static void AssertUnpacked(string root)
     {
-        foreach (string[] line in Manifest.Select(l => l.Split('\t')))
+        foreach (string[] line in Manifest)
             Assert.Equal(line[0], Sha(File.ReadAllBytes(Path.Combine(root, line[1]))));
     }
 
@@ -67,12 +68,12 @@ public class LauncherTests
     [Fact]
     public void StartRunsTheToolInTheUnpackedFolder()
     {
-        string data = NewData();
+        string data = NewData(), root = RootOf(data);
         string output = Run(data, "", 0);
-        AssertUnpacked(RootOf(data));
-        Assert.Equal(RootOf(data), output.Trim());
+        AssertUnpacked(root);
+        Assert.Equal(root, output.Trim());
         foreach (string directory in new[] { "tmp", "data", "log", "Logs", "restore", "VALDEVIK LOADER/data" })
-            Assert.True(Directory.Exists(Path.Combine(RootOf(data), directory)), directory);
+            Assert.True(Directory.Exists(Path.Combine(root, directory)), directory);
     }
 
     [Fact]
