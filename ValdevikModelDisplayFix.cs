@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
@@ -24,8 +23,8 @@ public static class ValdevikModelDisplayFix
             {
                 using (var sr = new StreamReader(s))
                 {
-                    var lk = JObject.Parse(sr.ReadToEnd());
-                    var hit = (string)lk[raw];
+                    var labels = JObject.Parse(sr.ReadToEnd());
+                    var hit = (string)labels[raw];
                     // A blank entry or one holding empty parentheses counts as no override, so the
                     // label is derived instead.
                     if (!string.IsNullOrWhiteSpace(hit) &&
@@ -39,27 +38,27 @@ public static class ValdevikModelDisplayFix
         {
             // With no project in the row, the first parenthesised token starting with a letter
             // becomes the project code.
-            var pm = Regex.Match(raw, @"\((?<code>[a-z][a-z0-9_-]*)\)", RegexOptions.IgnoreCase);
-            if (pm.Success)
-                proj = pm.Groups["code"].Value.ToLowerInvariant();
+            var projectMatch = Regex.Match(raw, @"\((?<code>[a-z][a-z0-9_-]*)\)", RegexOptions.IgnoreCase);
+            if (projectMatch.Success)
+                proj = projectMatch.Groups["code"].Value.ToLowerInvariant();
         }
 
         // Only text before the first "||" forms the name, but the suffix checks below still scan
         // the whole raw string.
-        var base1 = raw.Split(new[] { "||" }, StringSplitOptions.None)[0].Trim();
+        var name = raw.Split(new[] { "||" }, StringSplitOptions.None)[0].Trim();
         var os = Regex.Match(raw, @"OS\s*\d+(?:\.\d+)*", RegexOptions.IgnoreCase);
 
         if (proj.Length > 0)
         {
-            base1 = Regex.Replace(base1, @"\(\s*" + Regex.Escape(proj) + @"\s*\)", "", RegexOptions.IgnoreCase);
-            base1 = Regex.Replace(base1, @"\b" + Regex.Escape(proj) + @"\b", "", RegexOptions.IgnoreCase);
+            name = Regex.Replace(name, @"\(\s*" + Regex.Escape(proj) + @"\s*\)", "", RegexOptions.IgnoreCase);
+            name = Regex.Replace(name, @"\b" + Regex.Escape(proj) + @"\b", "", RegexOptions.IgnoreCase);
         }
-        base1 = Regex.Replace(base1, @"\b(?:OS\s*\d+(?:\.\d+)*|V2|NEW|LATEST|OLD|ENG DA)\b", "", RegexOptions.IgnoreCase);
-        base1 = Regex.Replace(base1, @"\(\s*\)", "");
-        base1 = Regex.Replace(base1, @"\s+", " ").Trim().ToUpperInvariant();
+        name = Regex.Replace(name, @"\b(?:OS\s*\d+(?:\.\d+)*|V2|NEW|LATEST|OLD|ENG DA)\b", "", RegexOptions.IgnoreCase);
+        name = Regex.Replace(name, @"\(\s*\)", "");
+        name = Regex.Replace(name, @"\s+", " ").Trim().ToUpperInvariant();
 
         if (proj == "klimt")
-            base1 = "XIAOMI 15T PRO";
+            name = "XIAOMI 15T PRO";
 
         var suf = "";
         // Suffixes are exclusive, in this order: OLD, V2/NEW, ENG, OS. ENG matches anywhere in the
@@ -78,6 +77,6 @@ public static class ValdevikModelDisplayFix
             suf = " " + Regex.Replace(os.Value, @"\s+", "").ToUpperInvariant();
 
         // For example, "Phone X (abc) OS 2.0" with no project gives "PHONE X (abc) OS2.0".
-        return base1 + (proj.Length > 0 ? " (" + proj + ")" : "") + suf;
+        return name + (proj.Length > 0 ? " (" + proj + ")" : "") + suf;
     }
 }
