@@ -87,10 +87,7 @@ public static class LorvaTec
         var files = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         foreach (string dir in lunDirs)
             foreach (string f in Directory.GetFiles(dir, pattern, SearchOption.TopDirectoryOnly))
-            {
-                string path = f;
-                files.Add(path);
-            }
+                files.Add(f);
         // Do not accept a second location silently.
         if (!lunDirs.Contains(root))
         {
@@ -100,10 +97,7 @@ public static class LorvaTec
             if (direct.Length > 0 && files.Count > 0)
                 throw new InvalidDataException("Patch files exist in multiple possible locations. Select the intended firmware images folder.");
             foreach (string f in direct)
-            {
-                string path = f;
-                files.Add(path);
-            }
+                files.Add(f);
         }
         return files.OrderBy(path => path, StringComparer.OrdinalIgnoreCase).ToArray();
     }
