@@ -14,10 +14,10 @@ public static class ValdevikService8Fields
         {
             // Copies so the caller's dictionary stays untouched; the copy uses the default key
             // comparer.
-            var f = new Dictionary<string, string>(fields);
-            f["projectname"] = "none";
-            f["platformname"] = "none";
-            return f;
+            var copy = new Dictionary<string, string>(fields);
+            copy["projectname"] = "none";
+            copy["platformname"] = "none";
+            return copy;
         }
         return fields;
     }
